@@ -401,6 +401,11 @@ namespace Dalsavex.WelmeTix.Diagramming
             {
                 Control found = RecursivelyFindTypeOfControl(ctl, controlToFind, currentIndex, instance);
                 if (found != null) return found;
+
+                // The matches in that branch count towards the instance that is looked for
+                List<Control> passed = new List<Control>();
+                RecursivelyFindAllTypesOfControl(ctl, controlToFind, ref passed);
+                currentIndex += passed.Count;
             }
 
             return null;
