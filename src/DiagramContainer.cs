@@ -664,6 +664,8 @@ namespace Dalsavex.WelmeTix.Diagramming
                 idn.NodeLinePixelWidth = dn.NodeLinePixelWidth;
                 idn.NodeLineType = dn.NodeLineType;
                 idn.NodeLineDecoration = dn.NodeLineDecoration;
+                idn.DetailsButtonText = dn.DetailsButtonText;
+                idn.DeleteNodeCssClass = dn.DeleteNodeCssClass;
 
                 Controls.Add(idn);
 
@@ -772,15 +774,16 @@ namespace Dalsavex.WelmeTix.Diagramming
             allDragging.Append(" } ");
 
             // On the first request the function is written inline. On a postback it is registered
-            // as a script block instead.
+            // as a start-up script instead: the form's script blocks are already written when
+            // Render runs, and its start-up scripts are not.
             if (!Page.IsPostBack)
                 writer.Write("<script type=\"text/javascript\">" + allDragging.ToString() + "</script>");
             else
             {
                 if (IsEnclosedInUpdatePanel)
-                    ScriptManager.RegisterClientScriptBlock(this, GetType(), "allDragging", allDragging.ToString(), true);
+                    ScriptManager.RegisterStartupScript(this, GetType(), "allDragging", allDragging.ToString(), true);
                 else
-                    Page.ClientScript.RegisterClientScriptBlock(GetType(), "allDragging", allDragging.ToString(), true);
+                    Page.ClientScript.RegisterStartupScript(GetType(), "allDragging", allDragging.ToString(), true);
             }
 
 
@@ -855,7 +858,7 @@ namespace Dalsavex.WelmeTix.Diagramming
             if (AllowBodyDragging)
             {
                 // The generated handlers are joined as text across several Append calls. The
-                // opening and closing braces line up only once the final "} } return true; }" is
+                // document.onmousemove handler is closed only by the final "} } return true; }"
                 // appended below.
                 jsDragging.Append("var isBodyDragging = false; var initX = 0; var initY = 0; var dragX = 0; var dragY = 0; var bDrag = 0; " + Environment.NewLine);
                 jsDragging.Append("document.onmousedown = function(e) { " +
@@ -871,8 +874,8 @@ namespace Dalsavex.WelmeTix.Diagramming
                     "        initX = e.clientX; " +
                     "        initY = e.clientY; " +
                     "    } " +
-                    "    //window.status = 'set init: ' + initX + ',' + initY; return true;} " + Environment.NewLine);
-                jsDragging.Append("document.onmouseup = function(e) { isBodyDragging = false; " + Environment.NewLine);
+                    "    /*window.status = 'set init: ' + initX + ',' + initY;*/ return true;} " + Environment.NewLine);
+                jsDragging.Append("document.onmouseup = function(e) { isBodyDragging = false; } " + Environment.NewLine);
                 // Only every fifth mousemove while the body is being dragged moves the nodes,
                 // which reduces the work done per move.
                 jsDragging.Append("document.onmousemove = function(e) { if (isBodyDragging) { bDrag++; if (bDrag % 5 == 0) { if (!e) var e = window.event; " +
@@ -886,7 +889,7 @@ namespace Dalsavex.WelmeTix.Diagramming
                     "  dragX = e.clientX; " +
                     "  dragY = e.clientY; " +
                     "} " +
-                    " //window.status = \"x: \" + (dragX - initX) + \", y:\" + (dragY - initY); ");
+                    " /*window.status = \"x: \" + (dragX - initX) + \", y:\" + (dragY - initY);*/ ");
             }
 
             StringBuilder childLines = new StringBuilder();

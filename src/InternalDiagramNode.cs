@@ -535,12 +535,13 @@ namespace Dalsavex.WelmeTix.Diagramming
                 // RaiseCallbackEvent splits on '|'.
                 sb.Append("document.getElementById('" + NodeID + "InitPosition').innerHTML = x + ',' + y; " + Page.ClientScript.GetCallbackEventReference(this, "'" + ((int)CallBackType.NodeBeingRepositioned).ToString() + "' + x + '|' + y", "nodeSuccessfullyRepositioned", "null") + "; }; ");
 
-                // The button is only built here. Render writes nothing, so the button reaches the
-                // page only if other code outputs it.
+                // The button is only built here. ToString writes it into the node's markup, and
+                // its type keeps a click from posting the form.
                 if (DetailsButtonText != "")
                 {
                     detailsButton = new HtmlButton();
                     detailsButton.InnerText = DetailsButtonText;
+                    detailsButton.Attributes.Add("type", "button");
                     // The payload is whatever is currently in the hidden MessageText div.
                     detailsButton.Attributes.Add("onclick", Page.ClientScript.GetCallbackEventReference(this, "'" + ((int)CallBackType.NodeDetailsClicked).ToString() + "' + document.getElementById('" + NodeID + "MessageText').innerHTML", "nodeDetailsClicked", "null"));
                 }
@@ -622,6 +623,12 @@ namespace Dalsavex.WelmeTix.Diagramming
             if (DetailsButtonText != "" || DeleteNodeCssClass != "")
             {
                 sb.Append("<div style=\"position:relative;float:right\">");
+                if (DetailsButtonText != "")
+                {
+                    StringWriter button = new StringWriter();
+                    detailsButton.RenderControl(new HtmlTextWriter(button));
+                    sb.Append(button.ToString());
+                }
                 if (DeleteNodeCssClass != "")
                 {
                     // This callback sends only the type digit, so the delete payload is always

@@ -119,9 +119,10 @@ namespace Dalsavex.WelmeTix.Diagramming
                         // whole palette is assigned back below.
                         newPalette.Entries[i] = System.Drawing.Color.FromArgb(255, c);
 
-                        // If black appears more than once, only its last index is made
-                        // transparent.
-                        if (c.ToArgb() == magicColorValue)
+                        // If black appears more than once, only its first index is made
+                        // transparent: libgdiplus pads a short palette with black, after the
+                        // entry that the black pixels use.
+                        if (c.ToArgb() == magicColorValue && magicColorIndex == -1)
                             magicColorIndex = i;
 
                         ++i;
@@ -157,9 +158,31 @@ namespace Dalsavex.WelmeTix.Diagramming
 
                     MemoryStream blackMemoryStream = new MemoryStream();
                     newBitmap.Save(blackMemoryStream, imagef);
+                    if (imagef.Equals(ImageFormat.Gif))
+                        return AddGifTransparentIndex(blackMemoryStream, magicColorIndex);
                     return blackMemoryStream;
                 }
             }
+        }
+        /// <summary>
+        /// libgdiplus, System.Drawing under Mono, writes no transparent index into a GIF whatever
+        /// the palette's alpha says. A GIF whose image follows the header, the screen descriptor
+        /// and the global colour table directly gets a Graphic Control Extension there that makes
+        /// the index transparent; one that already has an extension is returned as it is.
+        /// </summary>
+        private static MemoryStream AddGifTransparentIndex(MemoryStream gif, int transparentIndex)
+        {
+            byte[] data = gif.ToArray();
+            int imageStart = 13 + ((data[10] & 0x80) != 0 ? 3 << ((data[10] & 7) + 1) : 0);
+            if (data[imageStart] != 0x2C)
+                return gif;
+
+            MemoryStream withTransparency = new MemoryStream();
+            withTransparency.Write(System.Text.Encoding.ASCII.GetBytes("GIF89a"), 0, 6);
+            withTransparency.Write(data, 6, imageStart - 6);
+            withTransparency.Write(new byte[] { 0x21, 0xF9, 4, 1, 0, 0, (byte)transparentIndex, 0 }, 0, 8);
+            withTransparency.Write(data, imageStart, data.Length - imageStart);
+            return withTransparency;
         }
         public static string HomeUrl
         {

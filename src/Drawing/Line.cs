@@ -58,7 +58,7 @@ namespace Dalsavex.WelmeTix.Diagramming.Drawing
                 }
 
                 int height = int.Parse(context.Request.QueryString["box"].ToString());
-                Color drawColour = Utils.HexToColor("#074F92");
+                Color drawColour = Utils.HexToColor("#" + context.Request.QueryString["col"].ToString());
 
                 LineDecoration lineDecorationType = StringEnum.NumToEnum<LineDecoration>(int.Parse(context.Request.QueryString["deco"].ToString()));
 

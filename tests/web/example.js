@@ -1,6 +1,9 @@
 // The fixture: starts the example with the README's start command on a free port, waits until it
-// answers, and stops it again; and a page opened as a browser would, for posting client callbacks.
+// answers, and stops it again; a page opened as a browser would, for posting client callbacks; and
+// Debian's Chromium, headless, for the pages themselves.
+const test = require('node:test');
 const { spawn } = require('node:child_process');
+const { chromium } = require('playwright-core');
 const net = require('node:net');
 const path = require('node:path');
 
@@ -54,4 +57,81 @@ async function openPage(url, cookie) {
     return page;
 }
 
-module.exports = { startExample: startExample, openPage: openPage };
+// Starts the example and the browser before a file's tests, and stops both after them.
+function startExampleAndBrowser() {
+    const started = {};
+    test.before(async function () {
+        started.example = await startExample();
+        started.browser = await chromium.launch({ executablePath: '/usr/bin/chromium',
+            args: ['--no-sandbox', '--disable-gpu', '--disable-background-networking', '--disable-component-update', '--disable-sync'] });
+    });
+    test.after(async function () {
+        await started.browser.close();
+        await started.example.stop();
+    });
+    return started;
+}
+
+// A page in a fresh browser context (its own session), loaded once its nodes can be dragged. Its
+// script errors gather in page.errors.
+async function openBrowserPage(browser, url) {
+    const page = await (await browser.newContext()).newPage();
+    page.errors = [];
+    page.on('pageerror', function (error) { page.errors.push(error.message); });
+    page.on('console', function (message) {
+        if (message.type() == 'error' && !/favicon/.test(message.location().url)) page.errors.push(message.text());
+    });
+    await page.goto(url);
+    await waitForDragging(page);
+    return page;
+}
+
+function waitForDragging(page) {
+    return page.waitForFunction(function () { return document.getElementById('start').onmousedown; });
+}
+
+// the node's left and top, as its style has them
+function place(page, nodeId) {
+    return page.evaluate(function (id) {
+        const node = document.getElementById(id);
+        return [parseInt(node.style.left), parseInt(node.style.top)];
+    }, nodeId);
+}
+
+// Drags with the mouse from the centre of the element by dx, dy, in steps.
+async function drag(page, selector, dx, dy, steps) {
+    const box = await page.locator(selector).boundingBox();
+    const x = Math.round(box.x + box.width / 2), y = Math.round(box.y + box.height / 2);
+    await page.mouse.move(x, y);
+    await page.mouse.down();
+    for (let i = 1; i <= steps; i++)
+        await page.mouse.move(x + Math.round(dx * i / steps), y + Math.round(dy * i / steps));
+    await page.mouse.up();
+}
+
+// The link between two nodes: how many of its two image pairs show, and the shown pair's line and
+// arrow, beside the two nodes' centres.
+function link(page, parentId, childId) {
+    return page.evaluate(function (ids) {
+        function centre(id) {
+            const node = document.getElementById(id);
+            return [node.offsetLeft + node.offsetWidth / 2, node.offsetTop + node.offsetHeight / 2];
+        }
+        const pairs = [ids[0] + 'ParentOf' + ids[1], ids[1] + 'ChildOf' + ids[0]].map(function (id) { return document.getElementById(id); });
+        const shown = pairs.filter(function (line) { return line.style.visibility == 'visible'; });
+        const line = shown[0], arrow = document.getElementById(line.id + 'Arrow');
+        return {
+            shown: shown.length,
+            src: line.getAttribute('src'),
+            loaded: line.complete && line.naturalWidth > 0 && arrow.complete && arrow.naturalWidth > 0,
+            box: [line.offsetLeft, line.offsetTop, line.offsetLeft + line.offsetWidth, line.offsetTop + line.offsetHeight],
+            border: getComputedStyle(line).borderTop + ' ' + getComputedStyle(line).borderBottom + ' ' + getComputedStyle(line).borderLeft + ' ' + getComputedStyle(line).borderRight,
+            arrow: arrow.style.visibility == 'visible' ? arrow.getAttribute('src') : null,
+            from: centre(ids[0]),
+            to: centre(ids[1])
+        };
+    }, [parentId, childId]);
+}
+
+module.exports = { startExample: startExample, openPage: openPage, startExampleAndBrowser: startExampleAndBrowser, openBrowserPage: openBrowserPage,
+    waitForDragging: waitForDragging, place: place, drag: drag, link: link };
