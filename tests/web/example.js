@@ -65,6 +65,10 @@ function startExampleAndBrowser() {
         started.browser = await chromium.launch({ executablePath: '/usr/bin/chromium',
             args: ['--no-sandbox', '--disable-gpu', '--disable-background-networking', '--disable-component-update', '--disable-sync'] });
     });
+    test.afterEach(async function () {
+        for (const context of started.browser.contexts())
+            await context.close();
+    });
     test.after(async function () {
         await started.browser.close();
         await started.example.stop();

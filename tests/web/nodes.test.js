@@ -18,12 +18,16 @@ async function assertDoubleClickOpensTheModal(page) {
     assert.strictEqual(await page.textContent('#status'), 'Closed Start');
 }
 
+// Waits for the first status poll's reply. A click right after it is answered before the next
+// poll: a poll's callback would replace a pending one, as WebForm_DoCallback keeps a single
+// synchronous callback.
 function waitForStatuses(page) {
     return page.waitForFunction(function () { return /nodeWarning/.test(document.getElementById('test').className); }, null, { timeout: 10000 });
 }
 
 test('a double-click opens the handler\'s modal box, and its scripts run when it opens and closes', async function () {
     const page = await openBrowserPage(started.browser, started.example.base + '/Default.aspx');
+    await waitForStatuses(page);
 
     await assertDoubleClickOpensTheModal(page);
     assert.deepStrictEqual(page.errors, []);
@@ -60,6 +64,7 @@ test('the details button sends the node\'s status messages, and the reply opens 
 
 test('a delete takes the node and its lines off the page and out of the diagram\'s nodes', async function () {
     const page = await openBrowserPage(started.browser, started.example.base + '/Default.aspx');
+    await waitForStatuses(page);
     const postedBack = page.waitForEvent('load');
 
     await page.click('#test .deleteNode');
