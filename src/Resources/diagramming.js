@@ -54,8 +54,9 @@ function drawLink(parentId, childId, imageId, otherImageId) {
 
     var from = nodeCentre(parent), to = nodeCentre(child), settings = lineSettings(parentId);
     var width = Math.max(Math.abs(to.x - from.x), settings.wid), height = Math.max(Math.abs(to.y - from.y), settings.wid);
-    // the line reaches the child from here: the parent's centre, or the corner of a right angle
-    var fromX = from.x, fromY = from.y;
+    // the line reaches the child from this x, at the parent's height: the parent's centre, or the
+    // corner of a right angle
+    var fromX = from.x;
 
     line.style.border = '0';
     if (settings.type == 'right') {
@@ -75,11 +76,11 @@ function drawLink(parentId, childId, imageId, otherImageId) {
     line.style.height = Math.round(height) + 'px';
 
     // the arrow's tip stands where the line meets the child's edge, and points at the child
-    var dx = fromX - to.x, dy = fromY - to.y;
+    var dx = fromX - to.x, dy = from.y - to.y;
     var reach = Math.min(dx == 0 ? 1 : to.halfWidth / Math.abs(dx), dy == 0 ? 1 : to.halfHeight / Math.abs(dy), 1);
     var tipX = to.x + dx * reach, tipY = to.y + dy * reach;
     var size = settings.wid > 2 ? 14 + (settings.wid - 2) * 3 : 14;
-    var pointsDown = to.y >= fromY;
+    var pointsDown = to.y >= from.y;
     arrow.src = returnArrow(size, pointsDown ? 'up' : 'down', settings.col, settings.deco, settings.wid);
     arrow.style.left = Math.round(tipX - size / 2) + 'px';
     arrow.style.top = Math.round(pointsDown ? tipY - size : tipY) + 'px';
