@@ -82,14 +82,15 @@ test('a delete takes the node and its lines off the page and out of the diagram\
 test('inside an UpdatePanel, lines, dragging and double-clicks work, also after a partial postback', async function () {
     const page = await openBrowserPage(started.browser, started.example.base + '/UpdatePanel.aspx');
     assert.strictEqual((await link(page, 'start', 'plan')).shown, 1);
-    await page.evaluate(function () { window.beforePartialPostback = true; });
-
-    const refreshed = page.waitForResponse(function (response) { return /refresh=Refresh/.test(response.request().postData() || ''); });
+    // The request manager ends the request once the panel's new content is in place and its
+    // start-up scripts have drawn the lines; a full postback would lose the flag.
+    await page.evaluate(function () {
+        Sys.WebForms.PageRequestManager.getInstance().add_endRequest(function () { window.partialPostbackEnded = true; });
+    });
     await page.click('#refresh');
-    await refreshed;
+    await page.waitForFunction(function () { return window.partialPostbackEnded; });
     await waitForDragging(page);
 
-    assert.strictEqual(await page.evaluate(function () { return window.beforePartialPostback; }), true);
     assert.strictEqual((await link(page, 'start', 'plan')).shown, 1);
     const answered = page.waitForResponse(function (response) { return /__CALLBACKPARAM=0/.test(response.request().postData() || ''); });
     await drag(page, '#plan', 60, 40, 6);
