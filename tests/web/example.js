@@ -76,8 +76,8 @@ function startExampleAndBrowser() {
     return started;
 }
 
-// A page in a fresh browser context (its own session), loaded once its nodes can be dragged. Its
-// script errors gather in page.errors.
+// A page in a fresh browser context (its own session), loaded once its start-up callback has been
+// answered and its nodes can be dragged. Its script errors gather in page.errors.
 async function openBrowserPage(browser, url) {
     const page = await (await browser.newContext()).newPage();
     page.errors = [];
@@ -85,7 +85,9 @@ async function openBrowserPage(browser, url) {
     page.on('console', function (message) {
         if (message.type() == 'error' && !/favicon/.test(message.location().url)) page.errors.push(message.text());
     });
+    const initialized = page.waitForResponse(function (response) { return /__CALLBACKPARAM=7/.test(response.request().postData() || ''); });
     await page.goto(url);
+    await initialized;
     await waitForDragging(page);
     return page;
 }
