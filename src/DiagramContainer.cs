@@ -1211,7 +1211,8 @@ namespace Dalsavex.WelmeTix.Diagramming
 
                     LastCallbackType = CallBackType.Undefined;
 
-                    return checkIds.ToString().Substring(0, checkIds.ToString().Length - 1) + "##" + dg;
+                    // Removes the trailing '|'; a diagram with no nodes gives "##".
+                    return checkIds.ToString().Substring(0, Math.Max(checkIds.ToString().Length - 1, 0)) + "##" + dg;
                 case CallBackType.DiagramInitialized:
                     LastCallbackType = CallBackType.Undefined;
 

@@ -222,8 +222,10 @@ namespace Dalsavex.WelmeTix.Diagramming
         /// <param name="node">node to add to parent list</param>
         public void AddNode(InternalDiagramNode node)
         {
-            // If this node has no stored list yet, the getter hands back a throwaway list and the
-            // added ID is lost. The same applies to the other node's ChildOfIds.
+            // A node with no stored list gets one first, as the getters hand back a throwaway
+            // list then and the added ID would be lost.
+            if (ViewState["_parentOfIds"] == null) ParentOfIds = new List<string>();
+            if (node.ViewState["_childOfIds"] == null) node.ChildOfIds = new List<string>();
             ParentOfIds.Add(node.NodeID);
             node.ChildOfIds.Add(this.NodeID);
         }
@@ -319,7 +321,8 @@ namespace Dalsavex.WelmeTix.Diagramming
             YPos = yPos;
 
             // Both lists are stored by reference in ViewState, so later getter merges also change
-            // the caller's lists. Passing null leaves the getters returning empty lists.
+            // the caller's lists. Passing null leaves the getters returning empty lists, until
+            // AddNode stores one.
             ParentOfIds = parentOfIds; ChildOfIds = childOfIds;
         }
         #endregion
@@ -618,6 +621,7 @@ namespace Dalsavex.WelmeTix.Diagramming
                 sb.Append("<div style=\"width:" + (m_bitmapImg.Width + 3).ToString() + "px;height:" + (m_bitmapImg.Height + 3).ToString() + "px;position:relative;float:left;background-image:url('" + HttpUtility.HtmlEncode(NodeImageUrl.Replace("\\", "%5C").Replace("'", "%27").Replace("\r", "").Replace("\n", "")) + "');background-position:left top; background-repeat:no-repeat;\">");
                 if (NodeText != "") sb.Append("<div style='width:100px;padding:5px;text-align:center;'>" + HttpUtility.HtmlEncode(NodeText) + "</div>");
                 sb.Append("</div>");
+                m_bitmapImg.Dispose(); m_myMemoryStream.Dispose(); c.Dispose();
             }
 
             if (DetailsButtonText != "" || DeleteNodeCssClass != "")

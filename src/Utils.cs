@@ -27,6 +27,7 @@ namespace Dalsavex.WelmeTix.Diagramming
             graph.DrawRectangle(blackPen, 0, 0, 1, 1);
             MemoryStream ms = new MemoryStream();
             mapVar.Save(ms, ImageFormat.Gif);
+            blackPen.Dispose(); graph.Dispose(); mapVar.Dispose();
 
             MemoryStream tranparentMs = Utils.MakeTransparent(ms, ImageFormat.Gif);
             return tranparentMs;
@@ -58,6 +59,7 @@ namespace Dalsavex.WelmeTix.Diagramming
             }
             MemoryStream ms = new MemoryStream();
             mapVar.Save(ms, ImageFormat.Gif);
+            sb.Dispose(); graph.Dispose(); mapVar.Dispose();
 
             MemoryStream tranparentMs = Utils.MakeTransparent(ms, ImageFormat.Gif);
             return tranparentMs;
@@ -88,6 +90,7 @@ namespace Dalsavex.WelmeTix.Diagramming
             }
             MemoryStream ms = new MemoryStream();
             mapVar.Save(ms, ImageFormat.Gif);
+            pen.Dispose(); graph.Dispose(); mapVar.Dispose();
 
             MemoryStream tranparentMs = Utils.MakeTransparent(ms, ImageFormat.Gif);
             return tranparentMs;
@@ -354,7 +357,7 @@ namespace Dalsavex.WelmeTix.Diagramming
             // If the control is of the proper type, alter it
             if (root.GetType().Equals(controlToFind))
             {
-                if(root.ID.IndexOf(filterID) > -1)
+                if((root.ID ?? "").IndexOf(filterID) > -1)
                     ((WebControl)root).Attributes.Add(eventToHandle, eventText);
             }
             int i = 0;
@@ -369,9 +372,7 @@ namespace Dalsavex.WelmeTix.Diagramming
             // If the control is of the proper type, collect it
             if (root.GetType().Equals(controlToFind))
             {
-                if (root.ID.IndexOf(filterID) > -1)
-                    finder.Add((WebControl)root);
-                else
+                if ((root.ID ?? "").IndexOf(filterID) > -1)
                     finder.Add((WebControl)root);
             }
             int i = 0;
@@ -387,9 +388,7 @@ namespace Dalsavex.WelmeTix.Diagramming
             // and deeper subclasses are not.
             if (root.GetType().BaseType.Equals(typeof(WebControl)))
             {
-                if (root.ID.IndexOf(filterID) > -1)
-                    finder.Add((WebControl)root);
-                else
+                if ((root.ID ?? "").IndexOf(filterID) > -1)
                     finder.Add((WebControl)root);
             }
             int i = 0;

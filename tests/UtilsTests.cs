@@ -133,6 +133,17 @@ public class UtilsTests
         Assert.Equal("go()", ((Label)root.Controls[0]).Attributes["onclick"]);
         Assert.Equal("go()", ((Label)root.Controls[2]).Attributes["onclick"]);
         Assert.Null(((Label)root.Controls[1].Controls[0]).Attributes["onclick"]);
+
+        // a filter keeps only the controls whose ID holds it, and a control with no ID holds none
+        root.Controls.Add(new Label());
+        found = new List<WebControl>();
+        Utils.RecursivelyFindWebControls(root, typeof(Label), "ir", ref found);
+        Assert.Equal(new string[] { "first", "third" }, found.ConvertAll(c => c.ID));
+        found = new List<WebControl>();
+        Utils.RecursivelyFindAllWebControls(root, "ir", ref found);
+        Assert.Equal(new string[] { "first", "third" }, found.ConvertAll(c => c.ID));
+        Utils.RecursivelyModifyWebControls(ref rootControl, typeof(Label), "onclick", "go()", "ir");
+        Assert.Null(((Label)root.Controls[3]).Attributes["onclick"]);
     }
 
     [Fact]
@@ -161,5 +172,16 @@ public class UtilsTests
         Assert.Equal("go()", ((Label)root.Controls[0]).Attributes["onclick"]);
         Assert.Equal("go()", ((Label)root.Controls[2]).Attributes["onclick"]);
         Assert.Null(((Label)root.Controls[1].Controls[0]).Attributes["onclick"]);
+
+        // a filter keeps only the controls whose ID holds it, and a control with no ID holds none
+        root.Controls.Add(new Label());
+        found = new List<WebControl>();
+        SearchUtils.RecursivelyFindWebControls(root, typeof(Label), "ir", ref found);
+        Assert.Equal(new string[] { "first", "third" }, found.ConvertAll(c => c.ID));
+        found = new List<WebControl>();
+        SearchUtils.RecursivelyFindAllWebControls(root, "ir", ref found);
+        Assert.Equal(new string[] { "first", "third" }, found.ConvertAll(c => c.ID));
+        SearchUtils.RecursivelyModifyWebControls(ref rootControl, typeof(Label), "onclick", "go()", "ir");
+        Assert.Null(((Label)root.Controls[3]).Attributes["onclick"]);
     }
 }

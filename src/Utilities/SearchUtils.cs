@@ -27,7 +27,7 @@ namespace Dalsavex.WelmeTix.Diagramming.Utilities
 
             if (root.GetType().Equals(controlToFind))
             {
-                if (root.ID.IndexOf(filterID) > -1)
+                if ((root.ID ?? "").IndexOf(filterID) > -1)
                     ((WebControl)root).Attributes.Add(eventToHandle, eventText);
             }
 
@@ -43,9 +43,7 @@ namespace Dalsavex.WelmeTix.Diagramming.Utilities
 
             if (root.GetType().Equals(controlToFind))
             {
-                if (root.ID.IndexOf(filterID) > -1)
-                    finder.Add((WebControl)root);
-                else
+                if ((root.ID ?? "").IndexOf(filterID) > -1)
                     finder.Add((WebControl)root);
             }
 
@@ -60,9 +58,7 @@ namespace Dalsavex.WelmeTix.Diagramming.Utilities
 
             if (root.GetType().BaseType.Equals(typeof(WebControl)))
             {
-                if (root.ID.IndexOf(filterID) > -1)
-                    finder.Add((WebControl)root);
-                else
+                if ((root.ID ?? "").IndexOf(filterID) > -1)
                     finder.Add((WebControl)root);
             }
 

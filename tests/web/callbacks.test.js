@@ -75,6 +75,16 @@ test('a status check gives every node id, then the messages that the handler add
         'start|plan|build|test##plan~i~|Plan stands at 40,150@build~e~|Build failed@test~w~|Test waits for Build');
 });
 
+test('a status check on a diagram whose nodes are all deleted gives no ids and no messages', async function () {
+    let page = await openPage(example.base + '/Default.aspx');
+    for (const nodeId of ['start', 'plan', 'build', 'test']) {
+        assert.strictEqual(result(await page.callback(nodeTarget(page.html, nodeId), '4')), '');
+        page = await page.reload();
+    }
+
+    assert.strictEqual(result(await page.callback('diagram', '2')), '##');
+});
+
 test('the start-up callback raises DiagramInitialized with the diagram\'s offsets', async function () {
     const page = await openPage(example.base + '/Default.aspx');
 
