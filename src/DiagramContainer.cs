@@ -62,8 +62,7 @@ namespace Dalsavex.WelmeTix.Diagramming
         {
             get
             {
-                bool enclosedInUpdatePanel = (this.Parent.Parent.GetType() == typeof(UpdatePanel));
-                return enclosedInUpdatePanel;
+                return (this.Parent.Parent.GetType() == typeof(UpdatePanel));
             }
         }
 
@@ -167,11 +166,11 @@ namespace Dalsavex.WelmeTix.Diagramming
                     // Repositioned handler is attached. The node may belong to another
                     // DiagramContainer on the page, so the owning container is looked up first.
                     case ExecutingEvent.Repositioned:
-                        DiagramContainer dc = ReturnDiagramContainerByUniqueNodeIdentifier(((NodeRepositionEventArgs)e).NodeUniqueIdentifier);
-                        int idx = dc.AllNodes.FindIndex(dn => dn.NodeUniqueIdentifier == ((NodeRepositionEventArgs)e).NodeUniqueIdentifier);
+                        DiagramContainer container = ReturnDiagramContainerByUniqueNodeIdentifier(((NodeRepositionEventArgs)e).NodeUniqueIdentifier);
+                        int idx = container.AllNodes.FindIndex(dn => dn.NodeUniqueIdentifier == ((NodeRepositionEventArgs)e).NodeUniqueIdentifier);
 
-                        dc.AllNodes[idx].XPos = ((NodeRepositionEventArgs)e).X;
-                        dc.AllNodes[idx].YPos = ((NodeRepositionEventArgs)e).Y;
+                        container.AllNodes[idx].XPos = ((NodeRepositionEventArgs)e).X;
+                        container.AllNodes[idx].YPos = ((NodeRepositionEventArgs)e).Y;
 
                         ((NodeRepositionedEventHandler)Events[StringEnum.GetStringValue(ExecutingEvent.Repositioned)])(this,
                             (NodeRepositionEventArgs)e);
@@ -513,9 +512,9 @@ namespace Dalsavex.WelmeTix.Diagramming
         /// </summary>
         public DiagramNode ReturnDiagramNodeByNodeId(string id)
         {
-            foreach (DiagramContainer doc in AllDiagramContainers)
+            foreach (DiagramContainer container in AllDiagramContainers)
             {
-                foreach (DiagramNode node in doc.AllNodes)
+                foreach (DiagramNode node in container.AllNodes)
                     if (node.NodeID.Equals(id)) return node;
             }
 
@@ -529,15 +528,15 @@ namespace Dalsavex.WelmeTix.Diagramming
         {
             get
             {
-                List<DiagramContainer> rdc = new List<DiagramContainer>();
+                List<DiagramContainer> containers = new List<DiagramContainer>();
                 List<Control> ctrls = new List<Control>();
 
                 Utils.RecursivelyFindAllTypesOfControl(Page, typeof(DiagramContainer), ref ctrls);
 
                 foreach (Control c in ctrls)
-                    rdc.Add((DiagramContainer)c);
+                    containers.Add((DiagramContainer)c);
 
-                return rdc;
+                return containers;
             }
         }
 
@@ -547,11 +546,11 @@ namespace Dalsavex.WelmeTix.Diagramming
         /// </summary>
         internal DiagramContainer ReturnDiagramContainerByUniqueNodeIdentifier(int id)
         {
-            foreach (DiagramContainer doc in AllDiagramContainers)
+            foreach (DiagramContainer container in AllDiagramContainers)
             {
-                if (doc.AllNodes.Find(dn => dn.NodeUniqueIdentifier == id) != null)
+                if (container.AllNodes.Find(dn => dn.NodeUniqueIdentifier == id) != null)
                 {
-                    return doc;
+                    return container;
                 }
             }
 
@@ -560,9 +559,9 @@ namespace Dalsavex.WelmeTix.Diagramming
 
         public DiagramNode ReturnDiagramNodeIndexByUniqueIdentifier(int id)
         {
-            foreach (DiagramContainer doc in AllDiagramContainers)
+            foreach (DiagramContainer container in AllDiagramContainers)
             {
-                foreach (DiagramNode node in doc.AllNodes)
+                foreach (DiagramNode node in container.AllNodes)
                     if (node.NodeUniqueIdentifier.Equals(id)) return node;
             }
 
@@ -677,7 +676,6 @@ namespace Dalsavex.WelmeTix.Diagramming
                     AllLineWidths.Add(idn.NodeLinePixelWidth);
             }
 
-            LiteralControl lc = new LiteralControl();
             StringBuilder sb = new StringBuilder();
 
             //preload the images
@@ -693,24 +691,24 @@ namespace Dalsavex.WelmeTix.Diagramming
                 {
                     if (i % 10 == 0 || i < 10)
                     {
-                        foreach (string s in AllLineColors)
+                        foreach (string color in AllLineColors)
                         {
-                            foreach (LineDecoration ld in AllLineDecorations)
+                            foreach (LineDecoration decoration in AllLineDecorations)
                             {
-                                foreach (int line in AllLineWidths)
+                                foreach (int width in AllLineWidths)
                                 {
                                     sb.Append("<img alt = '' src = '" + BaseUrl +
-                                        "/Dalsavex.WelmeTix.Diagramming.ashx?col=" + s + "&dir=up&box=" + i.ToString() +
-                                        "&deco=" + ((int)ld).ToString() + "&wid=" + line.ToString() + "'/>");
+                                        "/Dalsavex.WelmeTix.Diagramming.ashx?col=" + color + "&dir=up&box=" + i.ToString() +
+                                        "&deco=" + ((int)decoration).ToString() + "&wid=" + width.ToString() + "'/>");
                                     sb.Append("<img alt = '' src = '" + BaseUrl +
-                                        "/Dalsavex.WelmeTix.Diagramming.ashx?col=" + s + "&dir=down&box=" + i.ToString() +
-                                        "&deco=" + ((int)ld).ToString() + "&wid=" + line.ToString() + "'/>");
+                                        "/Dalsavex.WelmeTix.Diagramming.ashx?col=" + color + "&dir=down&box=" + i.ToString() +
+                                        "&deco=" + ((int)decoration).ToString() + "&wid=" + width.ToString() + "'/>");
                                     sb.Append("<img alt = '' src = '" + BaseUrl +
-                                        "/Dalsavex.WelmeTix.Diagramming.ashx?col=" + s + "&dir=up&box=" + i.ToString() +
-                                        "&deco=" + ((int)ld).ToString() + "&wid=" + line.ToString() + "'/>");
+                                        "/Dalsavex.WelmeTix.Diagramming.ashx?col=" + color + "&dir=up&box=" + i.ToString() +
+                                        "&deco=" + ((int)decoration).ToString() + "&wid=" + width.ToString() + "'/>");
                                     sb.Append("<img alt = '' src = '" + BaseUrl +
-                                        "/Dalsavex.WelmeTix.Diagramming.ashx?col=" + s + "&dir=down&box=" + i.ToString() +
-                                        "&deco=" + ((int)ld).ToString() + "&wid=" + line.ToString() + "'/>");
+                                        "/Dalsavex.WelmeTix.Diagramming.ashx?col=" + color + "&dir=down&box=" + i.ToString() +
+                                        "&deco=" + ((int)decoration).ToString() + "&wid=" + width.ToString() + "'/>");
                                 }
                             }
                         }
@@ -724,9 +722,9 @@ namespace Dalsavex.WelmeTix.Diagramming
             // reads its img elements by the id "preload".
             Controls.Add(new LiteralControl(sb.ToString()));
 
-            string css = "<link rel=\"stylesheet\" href=\"" + Page.ClientScript.GetWebResourceUrl(typeof(DiagramContainer), "Dalsavex.WelmeTix.Diagramming.Resources.modalbox.css") + "\" type=\"text/css\" media=\"screen\" />";
+            string modalboxCss = "<link rel=\"stylesheet\" href=\"" + Page.ClientScript.GetWebResourceUrl(typeof(DiagramContainer), "Dalsavex.WelmeTix.Diagramming.Resources.modalbox.css") + "\" type=\"text/css\" media=\"screen\" />";
 
-            Controls.Add(new LiteralControl(css));
+            Controls.Add(new LiteralControl(modalboxCss));
 
             StringBuilder spinConfig = new StringBuilder();
 
@@ -735,9 +733,9 @@ namespace Dalsavex.WelmeTix.Diagramming
                 Page.ClientScript.GetWebResourceUrl(typeof(DiagramContainer), "Dalsavex.WelmeTix.Diagramming.Resources.spinner.gif") + ") 50% 0 no-repeat;</style>");
 
             Controls.Add(new LiteralControl(spinConfig.ToString()));
-            string csst = "<link rel=\"stylesheet\" href=\"" + Page.ClientScript.GetWebResourceUrl(typeof(DiagramContainer), "Dalsavex.WelmeTix.Diagramming.Resources.tooltips.css") + "\" type=\"text/css\" media=\"screen\" />";
+            string tooltipsCss = "<link rel=\"stylesheet\" href=\"" + Page.ClientScript.GetWebResourceUrl(typeof(DiagramContainer), "Dalsavex.WelmeTix.Diagramming.Resources.tooltips.css") + "\" type=\"text/css\" media=\"screen\" />";
 
-            Controls.Add(new LiteralControl(csst));
+            Controls.Add(new LiteralControl(tooltipsCss));
         }
 
         /// <summary>
@@ -820,17 +818,16 @@ namespace Dalsavex.WelmeTix.Diagramming
         protected override void OnPreRender(EventArgs e)
         {
             StringBuilder jsDragging = new StringBuilder();
-            StringBuilder initialRepositioning = new StringBuilder();
 
             CreateDiagrammingJavascript();
 
-            StringBuilder jsSPI = new StringBuilder();
+            StringBuilder preloadScript = new StringBuilder();
 
-            jsSPI.Append("preloadedImages = document.getElementById('preload').getElementsByTagName('img'); ");
+            preloadScript.Append("preloadedImages = document.getElementById('preload').getElementsByTagName('img'); ");
 
             if (IsEnclosedInUpdatePanel)
             {
-                ScriptManager.RegisterStartupScript(this, typeof(DiagramContainer), "preloadingImages", jsSPI.ToString(), true);
+                ScriptManager.RegisterStartupScript(this, typeof(DiagramContainer), "preloadingImages", preloadScript.ToString(), true);
                 ScriptManager.RegisterClientScriptBlock(this, typeof(DiagramContainer), "globalPreloadedImages", "var preloadedImages;", true);
                 ScriptManager.RegisterClientScriptInclude(this, typeof(DiagramContainer), "dragdrop", Page.ClientScript.GetWebResourceUrl(typeof(DiagramContainer), "Dalsavex.WelmeTix.Diagramming.Resources.dom-drag.js"));
                 ScriptManager.RegisterClientScriptInclude(this, typeof(DiagramContainer), "callbackevents", Page.ClientScript.GetWebResourceUrl(typeof(DiagramContainer), "Dalsavex.WelmeTix.Diagramming.Resources.callbackevents.js"));
@@ -843,7 +840,7 @@ namespace Dalsavex.WelmeTix.Diagramming
             }
             else
             {
-                Page.ClientScript.RegisterStartupScript(typeof(DiagramContainer), "preloadingImages", jsSPI.ToString(), true);
+                Page.ClientScript.RegisterStartupScript(typeof(DiagramContainer), "preloadingImages", preloadScript.ToString(), true);
                 Page.ClientScript.RegisterClientScriptBlock(typeof(DiagramContainer), "globalPreloadedImages", "var preloadedImages;", true);
                 Page.ClientScript.RegisterClientScriptInclude(typeof(DiagramContainer), "dragdrop", Page.ClientScript.GetWebResourceUrl(typeof(DiagramContainer), "Dalsavex.WelmeTix.Diagramming.Resources.dom-drag.js"));
                 Page.ClientScript.RegisterClientScriptInclude(typeof(DiagramContainer), "callbackevents", Page.ClientScript.GetWebResourceUrl(typeof(DiagramContainer), "Dalsavex.WelmeTix.Diagramming.Resources.callbackevents.js"));
@@ -904,18 +901,16 @@ namespace Dalsavex.WelmeTix.Diagramming
                     // For example "a", "b" becomes "a,b". An id that itself contains a space would
                     // be split into two ids on the client.
                     string parentOfIds = "";
-                    foreach (string dcc in ctrl.ParentOfIds)
+                    foreach (string id in ctrl.ParentOfIds)
                     {
-                        string dcd = dcc;
-                        parentOfIds = parentOfIds + dcd + " ";
+                        parentOfIds = parentOfIds + id + " ";
                     }
                     parentOfIds = parentOfIds.Trim().Replace(" ", ",");
 
                     string childOfIds = "";
-                    foreach (string dcc in ctrl.ChildOfIds)
+                    foreach (string id in ctrl.ChildOfIds)
                     {
-                        string dcd = dcc;
-                        childOfIds = childOfIds + dcd + " ";
+                        childOfIds = childOfIds + id + " ";
                     }
                     childOfIds = childOfIds.Trim().Replace(" ", ",");
 
@@ -925,11 +920,11 @@ namespace Dalsavex.WelmeTix.Diagramming
                     // Each id in ChildOfIds must exist in AllNodes, because the looked-up node is
                     // used without a null check. If any such node has AutoSnapChildrenBelow set,
                     // the plain parent and child lines are not emitted for this node.
-                    foreach (string cidx in ctrl.ChildOfIds)
+                    foreach (string childOfId in ctrl.ChildOfIds)
                     {
-                        DiagramNode dc = AllNodes.Find(dx => dx.NodeID == cidx);
+                        DiagramNode childOfNode = AllNodes.Find(node => node.NodeID == childOfId);
 
-                        if (dc.AutoSnapChildrenBelow)
+                        if (childOfNode.AutoSnapChildrenBelow)
                         {
                             autoLocked = true;
                             break;
@@ -956,23 +951,23 @@ namespace Dalsavex.WelmeTix.Diagramming
 
                         foreach (string pid in ctrl.ParentOfIds)
                         {
-                            DiagramNode pnodeId = AllNodes.Find(dx => dx.NodeID == pid);
+                            DiagramNode parentOfNode = AllNodes.Find(node => node.NodeID == pid);
 
                             parIds.Add(pid, new List<string>());
                             chiIds.Add(pid, new List<string>());
 
-                            foreach (string d in pnodeId.ParentOfIds)
+                            foreach (string id in parentOfNode.ParentOfIds)
                             {
-                                if (!pnodeId.AutoSnapChildrenBelow)
-                                    parIds[pid].Add(d);
+                                if (!parentOfNode.AutoSnapChildrenBelow)
+                                    parIds[pid].Add(id);
                             }
 
-                            foreach (string cidx in pnodeId.ChildOfIds)
+                            foreach (string childOfId in parentOfNode.ChildOfIds)
                             {
-                                DiagramNode dc = AllNodes.Find(dx => dx.NodeID == cidx);
+                                DiagramNode childOfNode = AllNodes.Find(node => node.NodeID == childOfId);
 
-                                if (!dc.AutoSnapChildrenBelow)
-                                    chiIds[pid].Add(cidx);
+                                if (!childOfNode.AutoSnapChildrenBelow)
+                                    chiIds[pid].Add(childOfId);
                             }
                         }
 
@@ -987,47 +982,45 @@ namespace Dalsavex.WelmeTix.Diagramming
                             {
                                 sbParIds.Append(kvp.Key + ":");
 
-                                foreach (string s in kvp.Value)
+                                foreach (string id in kvp.Value)
                                 {
-                                    string d = s;
-                                    sbParIds.Append(d + ",");
+                                    sbParIds.Append(id + ",");
                                 }
 
                                 sbParIds.Append("~");
                             }
                         }
 
-                        string dsbParIds = "";
+                        string encodedParIds = "";
 
                         if (sbParIds.Length > 0)
-                            dsbParIds = sbParIds.ToString().Trim();
+                            encodedParIds = sbParIds.ToString().Trim();
 
-                        StringBuilder sbchiIds = new StringBuilder();
+                        StringBuilder sbChiIds = new StringBuilder();
 
                         foreach (KeyValuePair<string, List<string>> kvp in chiIds)
                         {
                             if (kvp.Value.Count > 0)
                             {
-                                sbchiIds.Append(kvp.Key + ":");
+                                sbChiIds.Append(kvp.Key + ":");
 
-                                foreach (string s in kvp.Value)
+                                foreach (string id in kvp.Value)
                                 {
-                                    string d = s;
-                                    sbchiIds.Append(d + ",");
+                                    sbChiIds.Append(id + ",");
                                 }
 
-                                sbchiIds.Append("~");
+                                sbChiIds.Append("~");
                             }
                         }
 
-                        string dsbchiIds = "";
+                        string encodedChiIds = "";
 
-                        if (sbchiIds.Length > 0)
-                            dsbchiIds = sbchiIds.ToString().Trim();
+                        if (sbChiIds.Length > 0)
+                            encodedChiIds = sbChiIds.ToString().Trim();
 
                         childLines.Append("drawLockedNodes('" + ctrl.NodeID + "','" + parentOfIds + "', " + ctrl.XPos.ToString() + ", " + ctrl.YPos.ToString() +
                             ", " + ctrl.LockChildrenToXPlaneOnDrag.ToString().ToLower() + ", " + ctrl.LockChildrenToYPlaneOnDrag.ToString().ToLower() +
-                            ", " + ctrl.AutoSnapChildrenBelow.ToString().ToLower() + ", '" + dsbParIds + "','" + dsbchiIds + "'); ");
+                            ", " + ctrl.AutoSnapChildrenBelow.ToString().ToLower() + ", '" + encodedParIds + "','" + encodedChiIds + "'); ");
                     }
 
                     childLines.Append(" } ");
@@ -1113,16 +1106,16 @@ namespace Dalsavex.WelmeTix.Diagramming
                 case ((int)CallBackType.NodeBeingRepositioned):
                     LastCallbackType = CallBackType.NodeBeingRepositioned;
 
-                    string[] dt = data.Split('|');
+                    string[] position = data.Split('|');
 
                     // A node id that matches no node on the page is ignored. The two coordinates
                     // must parse as integers.
-                    DiagramNode dn = ReturnDiagramNodeByNodeId(dt[2]);
+                    DiagramNode dn = ReturnDiagramNodeByNodeId(position[2]);
 
                     if (dn != null)
                     {
                         RaiseNodeEvent(ExecutingEvent.Repositioned, new NodeRepositionEventArgs(dn.NodeText, dn.NodeUniqueIdentifier,
-                            Int32.Parse(dt[0]), Int32.Parse(dt[1])));
+                            Int32.Parse(position[0]), Int32.Parse(position[1])));
                     }
                     break;
                 case ((int)CallBackType.CheckingNodeStatuses):
@@ -1130,18 +1123,18 @@ namespace Dalsavex.WelmeTix.Diagramming
 
                     // Collects the current position of every child node, keyed by NodeID. NodeIDs
                     // must be unique, because Dictionary.Add throws on a duplicate.
-                    Dictionary<string, NodeStatus> dx = new Dictionary<string, NodeStatus>();
+                    Dictionary<string, NodeStatus> statuses = new Dictionary<string, NodeStatus>();
 
                     foreach (Control c in Controls)
                     {
                         if (c is InternalDiagramNode)
                         {
                             InternalDiagramNode ctrl = (InternalDiagramNode)c;
-                            dx.Add(ctrl.NodeID, new NodeStatus(ctrl.NodeID, ctrl.NodeUniqueIdentifier.ToString(), ctrl.XPos, ctrl.YPos));
+                            statuses.Add(ctrl.NodeID, new NodeStatus(ctrl.NodeID, ctrl.NodeUniqueIdentifier.ToString(), ctrl.XPos, ctrl.YPos));
                         }
                     }
 
-                    checkNodeStatus = new NodeStatusEventArgs(dx);
+                    checkNodeStatus = new NodeStatusEventArgs(statuses);
 
                     // Handlers fill in the errors, warnings and info entries in the NodeStatus
                     // objects. GetCallbackResult then serialises those objects.
@@ -1152,14 +1145,14 @@ namespace Dalsavex.WelmeTix.Diagramming
 
                     // The data is "x~y". For example, "12~30" sets XOffSet to 12 and YOffSet to 30
                     // before the handlers run.
-                    string[] dh = data.Split('~');
+                    string[] offsets = data.Split('~');
 
-                    XOffSet = Int32.Parse(dh[0]);
-                    YOffSet = Int32.Parse(dh[1]);
+                    XOffSet = Int32.Parse(offsets[0]);
+                    YOffSet = Int32.Parse(offsets[1]);
 
-                    DiagramInitializedEventArgs didea = new DiagramInitializedEventArgs(XOffSet, YOffSet);
+                    DiagramInitializedEventArgs initializedArgs = new DiagramInitializedEventArgs(XOffSet, YOffSet);
 
-                    RaiseNodeEvent(ExecutingEvent.DiagramInitialized, didea);
+                    RaiseNodeEvent(ExecutingEvent.DiagramInitialized, initializedArgs);
                     break;
             }
         }
@@ -1202,17 +1195,17 @@ namespace Dalsavex.WelmeTix.Diagramming
                         }
                     }
 
-                    string dg = "";
+                    string messages = "";
 
                     // Removes the trailing '@'. When there are no messages the part after "##" is
                     // empty.
                     if (checkMsgs.ToString() != "")
-                        dg = checkMsgs.ToString().Substring(0, checkMsgs.ToString().Length - 1);
+                        messages = checkMsgs.ToString().Substring(0, checkMsgs.ToString().Length - 1);
 
                     LastCallbackType = CallBackType.Undefined;
 
                     // Removes the trailing '|'; a diagram with no nodes gives "##".
-                    return checkIds.ToString().Substring(0, Math.Max(checkIds.ToString().Length - 1, 0)) + "##" + dg;
+                    return checkIds.ToString().Substring(0, Math.Max(checkIds.ToString().Length - 1, 0)) + "##" + messages;
                 case CallBackType.DiagramInitialized:
                     LastCallbackType = CallBackType.Undefined;
 
