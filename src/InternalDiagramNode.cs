@@ -15,7 +15,7 @@ namespace Dalsavex.WelmeTix.Diagramming
     internal class InternalDiagramNode : System.Web.UI.WebControls.CompositeControl, System.Web.UI.ICallbackEventHandler, System.Web.UI.INamingContainer
     {
         private NodeDetailsEventArgs nodeDoubleClicked;
-        private NodeDetailsEventArgs nodeClicked;
+        private NodeDetailsEventArgs nodeDetailsClicked;
         private NodeDetailsEventArgs nodeDeleteClicked;
 
         private HtmlButton detailsButton;
@@ -347,7 +347,7 @@ namespace Dalsavex.WelmeTix.Diagramming
 
                 allPDependencyIds[dnode.NodeID].Add(pid);
 
-                dn = ((DiagramContainer)Parent).AllNodes.Find(dx => dx.NodeID == pid);
+                dn = ((DiagramContainer)Parent).AllNodes.Find(node => node.NodeID == pid);
                 if (!allPDependencyIds.ContainsKey(dn.NodeID))
                     allPDependencyIds.Add(dn.NodeID, new List<string>());
                 if (!allCDependencyIds.ContainsKey(dn.NodeID))
@@ -373,7 +373,7 @@ namespace Dalsavex.WelmeTix.Diagramming
 
                 allCDependencyIds[dnode.NodeID].Add(cid);
 
-                dn = ((DiagramContainer)Parent).AllNodes.Find(dx => dx.NodeID == cid);
+                dn = ((DiagramContainer)Parent).AllNodes.Find(node => node.NodeID == cid);
                 if (!allCDependencyIds.ContainsKey(dn.NodeID))
                     allCDependencyIds.Add(dn.NodeID, new List<string>());
                 if (!allPDependencyIds.ContainsKey(dn.NodeID))
@@ -404,7 +404,7 @@ namespace Dalsavex.WelmeTix.Diagramming
                     sb.Append("Drag.init(drag" + NodeID + ", null, 0, " + ((DiagramContainer)Parent).Width.Value.ToString() + ", 0, " + ((DiagramContainer)Parent).Height.Value.ToString() + "); ");
                 }
                 //set up parent hidden drag ID's
-                string parentIDsSeperatedBySpace = "";
+                string parentIDs = "";
 
                 //set up child hidden drag ID's
                 string childIDs = "";
@@ -415,29 +415,29 @@ namespace Dalsavex.WelmeTix.Diagramming
                 // under the nodes, which sit at 2001.
                 foreach (string pid in ParentOfIds)
                 {
-                    DiagramContainer dc = (DiagramContainer)Parent;
-                    dc.ZIndex -= 1;
-                    parentIDsSeperatedBySpace = parentIDsSeperatedBySpace + pid + " ";
+                    DiagramContainer container = (DiagramContainer)Parent;
+                    container.ZIndex -= 1;
+                    parentIDs = parentIDs + pid + " ";
 
-                    ((DiagramContainer)Parent).allParentImages.Append("<img id='" + NodeID + "ParentOf" + pid + "' class='easydiagram_abs' style='visibility:hidden;z-index:" + ((DiagramContainer)Parent).ZIndex + ";'/>" +
-                                                "<img id='" + NodeID + "ParentOf" + pid + "Arrow' class='easydiagram_abs' style='visibility:hidden;z-index:" + (((DiagramContainer)Parent).ZIndex - 1) + ";'/>");
+                    container.allParentImages.Append("<img id='" + NodeID + "ParentOf" + pid + "' class='easydiagram_abs' style='visibility:hidden;z-index:" + container.ZIndex + ";'/>" +
+                                                "<img id='" + NodeID + "ParentOf" + pid + "Arrow' class='easydiagram_abs' style='visibility:hidden;z-index:" + (container.ZIndex - 1) + ";'/>");
 
-                    dc.ZIndex -= 1;
+                    container.ZIndex -= 1;
                 }
 
                 // IDs are joined with spaces, then trimmed and turned into commas. For example, "a
                 // b " becomes "a,b". An ID that contains a space would be split in two.
-                parentIDsSeperatedBySpace = parentIDsSeperatedBySpace.Trim().Replace(" ", ",");
+                parentIDs = parentIDs.Trim().Replace(" ", ",");
                 foreach (string cid in ChildOfIds)
                 {
-                    DiagramContainer dc = (DiagramContainer)Parent;
-                    dc.ZIndex -= 1;
+                    DiagramContainer container = (DiagramContainer)Parent;
+                    container.ZIndex -= 1;
                     childIDs = childIDs + cid + " ";
 
-                    ((DiagramContainer)Parent).allChildImages.Append("<img id='" + NodeID + "ChildOf" + cid + "' class = 'easydiagram_abs' style='visibility:hidden;z-index:" + ((DiagramContainer)Parent).ZIndex + ";'/>" +
-                                                  "<img id='" + NodeID + "ChildOf" + cid + "Arrow' class = 'easydiagram_abs' style='visibility:hidden;z-index:" + (((DiagramContainer)Parent).ZIndex - 1) + ";'/>");
+                    container.allChildImages.Append("<img id='" + NodeID + "ChildOf" + cid + "' class = 'easydiagram_abs' style='visibility:hidden;z-index:" + container.ZIndex + ";'/>" +
+                                                  "<img id='" + NodeID + "ChildOf" + cid + "Arrow' class = 'easydiagram_abs' style='visibility:hidden;z-index:" + (container.ZIndex - 1) + ";'/>");
 
-                    dc.ZIndex -= 1;
+                    container.ZIndex -= 1;
                 }
 
                 childIDs = childIDs.Trim().Replace(" ", ",");
@@ -448,7 +448,7 @@ namespace Dalsavex.WelmeTix.Diagramming
                 sb.Append(" drag" + NodeID + ".onDrag = function(x, y) { if ( (x * y) % 2 == 0 ) { if (document.getElementById('" + NodeID + "InitPosition').innerHTML == '') { document.getElementById('" + NodeID + "InitPosition').innerHTML = x + ',' + y; } ");
                 if (DrawParentLines)
                 {
-                    sb.Append("drawParentLine('" + NodeID + "','" + parentIDsSeperatedBySpace + "', x, y); ");
+                    sb.Append("drawParentLine('" + NodeID + "','" + parentIDs + "', x, y); ");
                 }
                 if (DrawChildLines)
                 {
@@ -467,20 +467,20 @@ namespace Dalsavex.WelmeTix.Diagramming
                     // ID, and the next dereference would then throw.
                     foreach (string pid in ParentOfIds)
                     {
-                        DiagramNode dn = ((DiagramContainer)Parent).AllNodes.Find(dx => dx.NodeID == pid);
+                        DiagramNode parentOfNode = ((DiagramContainer)Parent).AllNodes.Find(node => node.NodeID == pid);
                         // Add throws if ParentOfIds holds the same pid twice.
                         allPDependencyIds.Add(pid, new List<string>());
                         allCDependencyIds.Add(pid, new List<string>());
-                        foreach (string ppid in dn.ParentOfIds)
+                        foreach (string ppid in parentOfNode.ParentOfIds)
                         {
-                            if (!dn.AutoSnapChildrenBelow)
+                            if (!parentOfNode.AutoSnapChildrenBelow)
                                 allPDependencyIds[pid].Add(ppid);
                         }
-                        foreach (string cidx in dn.ChildOfIds)
+                        foreach (string childOfId in parentOfNode.ChildOfIds)
                         {
-                            DiagramNode dnc = ((DiagramContainer)Parent).AllNodes.Find(dx => dx.NodeID == cidx);
-                            if (!dnc.AutoSnapChildrenBelow)
-                                allCDependencyIds[pid].Add(cidx);
+                            DiagramNode childOfNode = ((DiagramContainer)Parent).AllNodes.Find(node => node.NodeID == childOfId);
+                            if (!childOfNode.AutoSnapChildrenBelow)
+                                allCDependencyIds[pid].Add(childOfId);
                         }
                     }
 
@@ -488,39 +488,39 @@ namespace Dalsavex.WelmeTix.Diagramming
                     // This is encoded as "key:id,id,~" per entry. For example, p1 with [a, b]
                     // gives "p1:a,b,~". Keys with no IDs are skipped. The string is placed inside
                     // single quotes in the script, so IDs must not contain quotes.
-                    foreach (KeyValuePair<string, List<string>> byp in allPDependencyIds)
+                    foreach (KeyValuePair<string, List<string>> kvp in allPDependencyIds)
                     {
-                        if (byp.Value.Count > 0)
+                        if (kvp.Value.Count > 0)
                         {
-                            pString.Append(byp.Key + ":");
-                            foreach (string pid in byp.Value) pString.Append(pid + ",");
+                            pString.Append(kvp.Key + ":");
+                            foreach (string pid in kvp.Value) pString.Append(pid + ",");
                             pString.Append("~");
                         }
                     }
-                    string pstring = "";
+                    string encodedParentIds = "";
                     if (pString.Length > 0)
                     {
-                        pstring = pString.ToString().Trim();
+                        encodedParentIds = pString.ToString().Trim();
                     }
                     StringBuilder cString = new StringBuilder();
-                    foreach (KeyValuePair<string, List<string>> byp in allCDependencyIds)
+                    foreach (KeyValuePair<string, List<string>> kvp in allCDependencyIds)
                     {
-                        if (byp.Value.Count > 0)
+                        if (kvp.Value.Count > 0)
                         {
-                            cString.Append(byp.Key + ":");
-                            foreach (string cid in byp.Value) cString.Append(cid + ",");
+                            cString.Append(kvp.Key + ":");
+                            foreach (string cid in kvp.Value) cString.Append(cid + ",");
                             cString.Append("~");
                         }
                     }
 
-                    string cstring = "";
+                    string encodedChildIds = "";
                     if (cString.Length > 0)
                     {
-                        cstring = cString.ToString().Trim();
+                        encodedChildIds = cString.ToString().Trim();
                     }
 
                     // The bools are lowercased so they become the script literals true and false.
-                    sb.Append("drawLockedNodes('" + NodeID + "','" + parentIDsSeperatedBySpace + "', x, y, " + LockChildrenToXPlaneOnDrag.ToString().ToLower() + ", " + LockChildrenToYPlaneOnDrag.ToString().ToLower() + ", " + AutoSnapChildrenBelow.ToString().ToLower() + ",'" + pstring + "','" + cstring + "'); ");
+                    sb.Append("drawLockedNodes('" + NodeID + "','" + parentIDs + "', x, y, " + LockChildrenToXPlaneOnDrag.ToString().ToLower() + ", " + LockChildrenToYPlaneOnDrag.ToString().ToLower() + ", " + AutoSnapChildrenBelow.ToString().ToLower() + ",'" + encodedParentIds + "','" + encodedChildIds + "'); ");
                 }
 
                 sb.Append("} };  ");
@@ -532,7 +532,7 @@ namespace Dalsavex.WelmeTix.Diagramming
                 {
                     // The bracket is closed above, so this call runs once when the drag ends
                     // rather than on every move.
-                    sb.Append("SetInitPositionForAllChildren('" + parentIDsSeperatedBySpace + "'); ");
+                    sb.Append("SetInitPositionForAllChildren('" + parentIDs + "'); ");
                 }
                 // The callback argument is the type digit followed by "x|y", which
                 // RaiseCallbackEvent splits on '|'.
@@ -609,19 +609,19 @@ namespace Dalsavex.WelmeTix.Diagramming
                 // To size the box, the server downloads the image itself. ".." is removed from the
                 // URL, and relative URLs are prefixed with the container's BaseUrl. A failed
                 // download or unreadable image data throws and stops the render.
-                WebClient c = new WebClient();
+                WebClient client = new WebClient();
                 string imgUrl = NodeImageUrl.Replace("..", "");
                 if (imgUrl.IndexOf("http") == -1) imgUrl = ((DiagramContainer)Parent).BaseUrl + imgUrl;
-                MemoryStream m_myMemoryStream = new MemoryStream(c.DownloadData(imgUrl));
-                Bitmap m_bitmapImg = new Bitmap(m_myMemoryStream);
+                MemoryStream imageStream = new MemoryStream(client.DownloadData(imgUrl));
+                Bitmap image = new Bitmap(imageStream);
 
                 // The box is 3px larger than the bitmap in each direction. For example, a 64x48
                 // image gives 67x51. The URL is escaped for the CSS url('...') first and then
                 // HTML-encoded for the attribute.
-                sb.Append("<div style=\"width:" + (m_bitmapImg.Width + 3).ToString() + "px;height:" + (m_bitmapImg.Height + 3).ToString() + "px;position:relative;float:left;background-image:url('" + HttpUtility.HtmlEncode(NodeImageUrl.Replace("\\", "%5C").Replace("'", "%27").Replace("\r", "").Replace("\n", "")) + "');background-position:left top; background-repeat:no-repeat;\">");
+                sb.Append("<div style=\"width:" + (image.Width + 3).ToString() + "px;height:" + (image.Height + 3).ToString() + "px;position:relative;float:left;background-image:url('" + HttpUtility.HtmlEncode(NodeImageUrl.Replace("\\", "%5C").Replace("'", "%27").Replace("\r", "").Replace("\n", "")) + "');background-position:left top; background-repeat:no-repeat;\">");
                 if (NodeText != "") sb.Append("<div style='width:100px;padding:5px;text-align:center;'>" + HttpUtility.HtmlEncode(NodeText) + "</div>");
                 sb.Append("</div>");
-                m_bitmapImg.Dispose(); m_myMemoryStream.Dispose(); c.Dispose();
+                image.Dispose(); imageStream.Dispose(); client.Dispose();
             }
 
             if (DetailsButtonText != "" || DeleteNodeCssClass != "")
@@ -660,13 +660,13 @@ namespace Dalsavex.WelmeTix.Diagramming
             // payload of "120|45" after the type digit gives x = 120 and y = 45. Only single-digit
             // type values can be told apart this way. An empty argument throws here, and so does a
             // first character that is not a digit.
-            string evaluate = eventArgument.Substring(1, eventArgument.Length - 1);
+            string data = eventArgument.Substring(1, eventArgument.Length - 1);
 
             switch (Convert.ToInt32(eventArgument.Substring(0, 1)))
             {
                 case (int)CallBackType.NodeBeingRepositioned:
                     LastCallbackType = CallBackType.NodeBeingRepositioned;
-                    string[] parts = evaluate.Split('|');
+                    string[] parts = data.Split('|');
                     ((DiagramContainer)Parent).RaiseNodeEvent(ExecutingEvent.Repositioned, new NodeRepositionEventArgs(NodeText, NodeUniqueIdentifier, Int32.Parse(parts[0]), Int32.Parse(parts[1])));
                     break;
                 case (int)CallBackType.NodeDoubleClicked:
@@ -676,12 +676,12 @@ namespace Dalsavex.WelmeTix.Diagramming
                     break;
                 case (int)CallBackType.NodeDetailsClicked:
                     LastCallbackType = CallBackType.NodeDetailsClicked;
-                    nodeClicked = new NodeDetailsEventArgs(NodeID, NodeText, NodeUniqueIdentifier, evaluate);
-                    ((DiagramContainer)Parent).RaiseNodeEvent(ExecutingEvent.DetailsClicked, nodeClicked);
+                    nodeDetailsClicked = new NodeDetailsEventArgs(NodeID, NodeText, NodeUniqueIdentifier, data);
+                    ((DiagramContainer)Parent).RaiseNodeEvent(ExecutingEvent.DetailsClicked, nodeDetailsClicked);
                     break;
                 case (int)CallBackType.NodeDeleted:
                     LastCallbackType = CallBackType.NodeDeleted;
-                    nodeDeleteClicked = new NodeDetailsEventArgs(NodeID, NodeText, NodeUniqueIdentifier, evaluate);
+                    nodeDeleteClicked = new NodeDetailsEventArgs(NodeID, NodeText, NodeUniqueIdentifier, data);
                     ((DiagramContainer)Parent).RaiseNodeEvent(ExecutingEvent.DeleteClicked, nodeDeleteClicked);
                     break;
                 default:
@@ -704,7 +704,7 @@ namespace Dalsavex.WelmeTix.Diagramming
                     // client depends on that order and on "##" not appearing inside any field.
                     return nodeDoubleClicked.ModalDialogueHtmlToDisplay + "##" + nodeDoubleClicked.NavigateUrl + "##" + FormatUnit(nodeDoubleClicked.ModalDialogueWidth) + "##" + FormatUnit(nodeDoubleClicked.ModalDialogueHeight) + "##" + formatScripts(nodeDoubleClicked.ScriptsToExecuteOnModalWindowShown) + "##" + formatScripts(nodeDoubleClicked.ScriptsToExecuteOnModalWindowClose);
                 case CallBackType.NodeDetailsClicked:
-                    return nodeClicked.ModalDialogueHtmlToDisplay + "##" + nodeClicked.NavigateUrl + "##" + FormatUnit(nodeClicked.ModalDialogueWidth) + "##" + FormatUnit(nodeClicked.ModalDialogueHeight) + "##" + formatScripts(nodeClicked.ScriptsToExecuteOnModalWindowShown) + "##" + formatScripts(nodeClicked.ScriptsToExecuteOnModalWindowClose);
+                    return nodeDetailsClicked.ModalDialogueHtmlToDisplay + "##" + nodeDetailsClicked.NavigateUrl + "##" + FormatUnit(nodeDetailsClicked.ModalDialogueWidth) + "##" + FormatUnit(nodeDetailsClicked.ModalDialogueHeight) + "##" + formatScripts(nodeDetailsClicked.ScriptsToExecuteOnModalWindowShown) + "##" + formatScripts(nodeDetailsClicked.ScriptsToExecuteOnModalWindowClose);
                 // Deletes land here too, so a delete callback also returns an empty result.
                 default:
                     return "";
