@@ -20,55 +20,53 @@ namespace Dalsavex.WelmeTix.Diagramming
         /// </summary>
         public static MemoryStream MakeTransparentPixel()
         {
-            Bitmap mapVar = new Bitmap(1, 1);
+            Bitmap bitmap = new Bitmap(1, 1);
 
-            Graphics graph = Graphics.FromImage(mapVar);
+            Graphics graph = Graphics.FromImage(bitmap);
             Pen blackPen = new Pen(Color.Black);
             graph.DrawRectangle(blackPen, 0, 0, 1, 1);
             MemoryStream ms = new MemoryStream();
-            mapVar.Save(ms, ImageFormat.Gif);
-            blackPen.Dispose(); graph.Dispose(); mapVar.Dispose();
+            bitmap.Save(ms, ImageFormat.Gif);
+            blackPen.Dispose(); graph.Dispose(); bitmap.Dispose();
 
-            MemoryStream tranparentMs = Utils.MakeTransparent(ms, ImageFormat.Gif);
-            return tranparentMs;
+            return Utils.MakeTransparent(ms, ImageFormat.Gif);
         }
         public static MemoryStream MakeArrow(LineDirection lineDirection, int box, Color lineColor, LineDecoration deco, int lineWidth)
         {
             // The arrow grows by 3 pixels per unit of line width above 2; for example, a width of
             // 4 gives 14 + 2 * 3 = 20 pixels square.
-            int i = 14;
+            int size = 14;
             if (lineWidth > 2)
-                i += (lineWidth - 2) * (i / 4);
-            Bitmap mapVar = new Bitmap(i, i);
-            Graphics graph = Graphics.FromImage(mapVar);
+                size += (lineWidth - 2) * (size / 4);
+            Bitmap bitmap = new Bitmap(size, size);
+            Graphics graph = Graphics.FromImage(bitmap);
 
-            Point[] upTop = { new Point(i/2,0), new Point(0,i), new Point(i, i) };
-            Point[] downTop = { new Point(0,0), new Point(i, 0), new Point(i/2, i) };
+            Point[] upTop = { new Point(size/2,0), new Point(0,size), new Point(size, size) };
+            Point[] downTop = { new Point(0,0), new Point(size, 0), new Point(size/2, size) };
 
-            SolidBrush sb = new SolidBrush(lineColor);
+            SolidBrush brush = new SolidBrush(lineColor);
             // Up fills the triangle whose point is on the bottom edge, and Down fills the one
             // whose point is on the top edge. Any other direction leaves the image blank.
             switch (lineDirection)
             {
                 case LineDirection.Up:
-                    graph.FillPolygon(sb, downTop);
+                    graph.FillPolygon(brush, downTop);
                     break;
                 case LineDirection.Down:
-                    graph.FillPolygon(sb, upTop);
+                    graph.FillPolygon(brush, upTop);
                     break;
             }
             MemoryStream ms = new MemoryStream();
-            mapVar.Save(ms, ImageFormat.Gif);
-            sb.Dispose(); graph.Dispose(); mapVar.Dispose();
+            bitmap.Save(ms, ImageFormat.Gif);
+            brush.Dispose(); graph.Dispose(); bitmap.Dispose();
 
-            MemoryStream tranparentMs = Utils.MakeTransparent(ms, ImageFormat.Gif);
-            return tranparentMs;
+            return Utils.MakeTransparent(ms, ImageFormat.Gif);
         }
         public static MemoryStream MakeLine(LineDirection lineDirection, int box, Color lineColor, LineDecoration deco, int lineWidth)
         {
             // The image is box by box
-            Bitmap mapVar = new Bitmap(box, box);
-            Graphics graph = Graphics.FromImage(mapVar);
+            Bitmap bitmap = new Bitmap(box, box);
+            Graphics graph = Graphics.FromImage(bitmap);
 
             Pen pen = new Pen(lineColor);
             pen.Width = lineWidth;
@@ -89,11 +87,10 @@ namespace Dalsavex.WelmeTix.Diagramming
                     break;
             }
             MemoryStream ms = new MemoryStream();
-            mapVar.Save(ms, ImageFormat.Gif);
-            pen.Dispose(); graph.Dispose(); mapVar.Dispose();
+            bitmap.Save(ms, ImageFormat.Gif);
+            pen.Dispose(); graph.Dispose(); bitmap.Dispose();
 
-            MemoryStream tranparentMs = Utils.MakeTransparent(ms, ImageFormat.Gif);
-            return tranparentMs;
+            return Utils.MakeTransparent(ms, ImageFormat.Gif);
         }
         /// <summary>
         /// Every palette entry equal to opaque black becomes fully transparent, and every other
@@ -151,19 +148,19 @@ namespace Dalsavex.WelmeTix.Diagramming
                         // a decoded GIF. Rows are addressed by Stride because each row is padded.
                         for (int col = 0; col < origBitmap.Width; col++)
                         {
-                            byte b = Marshal.ReadByte((IntPtr)origBitmapData.Scan0, ((int)origBitmapData.Stride * row) + col);
-                            Marshal.WriteByte((IntPtr)newBitmapData.Scan0, ((int)newBitmapData.Stride * row) + col, b);
+                            byte b = Marshal.ReadByte(origBitmapData.Scan0, (origBitmapData.Stride * row) + col);
+                            Marshal.WriteByte(newBitmapData.Scan0, (newBitmapData.Stride * row) + col, b);
                         }
                     }
                     // Both bitmaps must be unlocked before the new one can be saved.
                     newBitmap.UnlockBits(newBitmapData);
                     origBitmap.UnlockBits(origBitmapData);
 
-                    MemoryStream blackMemoryStream = new MemoryStream();
-                    newBitmap.Save(blackMemoryStream, imagef);
+                    MemoryStream newBitmapMemoryStream = new MemoryStream();
+                    newBitmap.Save(newBitmapMemoryStream, imagef);
                     if (imagef.Equals(ImageFormat.Gif))
-                        return AddGifTransparentIndex(blackMemoryStream, magicColorIndex);
-                    return blackMemoryStream;
+                        return AddGifTransparentIndex(newBitmapMemoryStream, magicColorIndex);
+                    return newBitmapMemoryStream;
                 }
             }
         }
@@ -194,29 +191,29 @@ namespace Dalsavex.WelmeTix.Diagramming
                 string serverName = HttpContext.Current.Request.ServerVariables["SERVER_NAME"].ToString();
                 string fullHttpPath = HttpContext.Current.Request.Url.AbsoluteUri;
 
-                string[] splitUriSelector = fullHttpPath.Split('?');
-                string podnString = splitUriSelector[0];
+                string[] urlAndQuery = fullHttpPath.Split('?');
+                string pageUrl = urlAndQuery[0];
 
                 // Get the URI up to the page
-                string[] podnBeforePage = podnString.Split('/');
+                string[] pageUrlParts = pageUrl.Split('/');
                 string homeUri = "";
-                for (int x = 0; x < podnBeforePage.Length; x++)
+                for (int x = 0; x < pageUrlParts.Length; x++)
                 {
                     // Only the scheme, the empty part and the host-with-port pieces are kept.
                     if (x < 3)
-                        homeUri += podnBeforePage[x] + "/";
+                        homeUri += pageUrlParts[x] + "/";
                 }
                 homeUri = homeUri.Substring(0, homeUri.Length - 1);
 
                 // Get the path
-                string podnAfterPage = HttpContext.Current.Request.ServerVariables["PATH_INFO"].ToString();
+                string pathInfo = HttpContext.Current.Request.ServerVariables["PATH_INFO"].ToString();
 
-                string[] podnAfterPath = podnAfterPage.Split('/');
+                string[] pathParts = pathInfo.Split('/');
                 string homePath = "";
                 // The last path piece, the page name, is dropped.
-                for (int x = 0; x < podnAfterPath.Length - 1; x++)
+                for (int x = 0; x < pathParts.Length - 1; x++)
                 {
-                    homePath += podnAfterPath[x] + "/";
+                    homePath += pathParts[x] + "/";
                 }
                 if (homePath != "")
                     homePath = homePath.Substring(0, homePath.Length - 1);
@@ -228,12 +225,12 @@ namespace Dalsavex.WelmeTix.Diagramming
         }
         public static string ReverseString(string inStr)
         {
-            string newArray = "";
+            string reversed = "";
             for (int i = inStr.Length - 1; i >= 0; i--)
             {
-                newArray += inStr[i];
+                reversed += inStr[i];
             }
-            return newArray;
+            return reversed;
         }
         public static int HexToInt(string hexstr)
         {
@@ -247,13 +244,13 @@ namespace Dalsavex.WelmeTix.Diagramming
             {
                 if (array[i] >= '0' && array[i] <= '9')
                 {
-                    intval += (int)(array[i] - 48) * (int)Math.Pow(16, (double)(array.Length - 1 - i));
+                    intval += (array[i] - 48) * (int)Math.Pow(16, array.Length - 1 - i);
                 }
                 else
                 {
                     if (array[i] >= 'A' && array[i] <= 'F')
                     {
-                        intval += (int)(array[i] - 55) * (int)Math.Pow(16, (double)(array.Length - 1 - i));
+                        intval += (array[i] - 55) * (int)Math.Pow(16, array.Length - 1 - i);
                     }
                     else
                     {
@@ -295,15 +292,15 @@ namespace Dalsavex.WelmeTix.Diagramming
         public static string IntToHex(int hexint, int length)
         {
             string tmpstr = IntToHex(hexint);
-            string returner = "";
+            string padding = "";
             if (tmpstr.Length < length)
             {
                 for (int i = 0; i < length - tmpstr.Length; i++)
                 {
-                    returner += "0";
+                    padding += "0";
                 }
             }
-            return returner + tmpstr;
+            return padding + tmpstr;
         }
         public static Color HexToColor(string hexString)
         {
@@ -328,7 +325,7 @@ namespace Dalsavex.WelmeTix.Diagramming
         }
         public static string ColorToHex(Color actColor)
         {
-            return "#" + Utils.IntToHex((short)actColor.R, 2) + Utils.IntToHex((short)actColor.G, 2) + Utils.IntToHex((short)actColor.B, 2);
+            return "#" + Utils.IntToHex(actColor.R, 2) + Utils.IntToHex(actColor.G, 2) + Utils.IntToHex(actColor.B, 2);
         }
         /// <summary>
         /// Depth-first search that checks a control before its children and returns the first ID
@@ -360,8 +357,7 @@ namespace Dalsavex.WelmeTix.Diagramming
                 if((root.ID ?? "").IndexOf(filterID) > -1)
                     ((WebControl)root).Attributes.Add(eventToHandle, eventText);
             }
-            int i = 0;
-            for (i = 0; i < root.Controls.Count; i++)
+            for (int i = 0; i < root.Controls.Count; i++)
             {
                 Control ctl = root.Controls[i];
                 RecursivelyModifyWebControls(ref ctl, controlToFind, eventToHandle, eventText, filterID);
@@ -375,8 +371,7 @@ namespace Dalsavex.WelmeTix.Diagramming
                 if ((root.ID ?? "").IndexOf(filterID) > -1)
                     finder.Add((WebControl)root);
             }
-            int i = 0;
-            for (i = 0; i < root.Controls.Count; i++)
+            for (int i = 0; i < root.Controls.Count; i++)
             {
                 Control ctl = root.Controls[i];
                 RecursivelyFindWebControls(ctl, controlToFind, filterID, ref finder);
@@ -391,8 +386,7 @@ namespace Dalsavex.WelmeTix.Diagramming
                 if ((root.ID ?? "").IndexOf(filterID) > -1)
                     finder.Add((WebControl)root);
             }
-            int i = 0;
-            for (i = 0; i < root.Controls.Count; i++)
+            for (int i = 0; i < root.Controls.Count; i++)
             {
                 Control ctl = root.Controls[i];
                 RecursivelyFindAllWebControls(ctl, filterID, ref finder);
@@ -403,8 +397,7 @@ namespace Dalsavex.WelmeTix.Diagramming
             // If the control is of the proper type, collect it
             if (root.GetType().Equals(controlToFind))
                 finder.Add(root);
-            int i = 0;
-            for (i = 0; i < root.Controls.Count; i++)
+            for (int i = 0; i < root.Controls.Count; i++)
             {
                 Control ctl = root.Controls[i];
                 RecursivelyFindAllTypesOfControl(ctl, controlToFind, ref finder);
@@ -442,11 +435,11 @@ namespace Dalsavex.WelmeTix.Diagramming
         /// </summary>
         public static bool DoStringsResembleEachOther(string stringToSplit, string stringToCheck, int threshold)
         {
-                char[] oneChar = stringToSplit.ToCharArray();
+                char[] chars = stringToSplit.ToCharArray();
                 List<string> sections = new List<string>();
                 int sectionIdx = -1;
                 int counter = -1;
-                foreach (char words in oneChar)
+                foreach (char character in chars)
                 {
                     counter++;
                     if (counter % threshold == 0)
@@ -455,7 +448,7 @@ namespace Dalsavex.WelmeTix.Diagramming
                         sections.Add("");
                         sectionIdx++;
                     }
-                    sections[sectionIdx] += words.ToString().ToLower();
+                    sections[sectionIdx] += character.ToString().ToLower();
                 }
                 foreach (string section in sections)
                 {
@@ -473,8 +466,8 @@ namespace Dalsavex.WelmeTix.Diagramming
         /// </summary>
         public static string StripHTML(string inputString)
         {
-            string RegExp = @"<.*?>";
-            string stringFixed = Regex.Replace(inputString, RegExp, string.Empty);
+            string pattern = @"<.*?>";
+            string stringFixed = Regex.Replace(inputString, pattern, string.Empty);
             stringFixed = stringFixed.Replace("&nbsp;", "");
             return stringFixed;
         }
@@ -483,8 +476,7 @@ namespace Dalsavex.WelmeTix.Diagramming
         public static double DateDiff(DateInterval interval, DateTime date1, DateTime date2)
         {
             // A positive result means date2 is later than date1.
-            TimeSpan diff = date2.Subtract(date1);
-            TimeSpan ts = diff;
+            TimeSpan ts = date2.Subtract(date1);
             double returnval = 0;
 
             switch (interval)

@@ -57,7 +57,7 @@ namespace Dalsavex.WelmeTix.Diagramming.Drawing
                         break;
                 }
 
-                int height = int.Parse(context.Request.QueryString["box"].ToString());
+                int box = int.Parse(context.Request.QueryString["box"].ToString());
                 Color drawColour = Utils.HexToColor("#" + context.Request.QueryString["col"].ToString());
 
                 LineDecoration lineDecorationType = StringEnum.NumToEnum<LineDecoration>(int.Parse(context.Request.QueryString["deco"].ToString()));
@@ -67,10 +67,10 @@ namespace Dalsavex.WelmeTix.Diagramming.Drawing
                 MemoryStream output = null;
                 if (isArrow)
                 {
-                    output = Utils.MakeArrow(lineDirType, height, drawColour, lineDecorationType, lineWidth);
+                    output = Utils.MakeArrow(lineDirType, box, drawColour, lineDecorationType, lineWidth);
                 }
                 else
-                    output = Utils.MakeLine(lineDirType, height, drawColour, lineDecorationType, lineWidth);
+                    output = Utils.MakeLine(lineDirType, box, drawColour, lineDecorationType, lineWidth);
 
                 output.WriteTo(context.Response.OutputStream);
             }
