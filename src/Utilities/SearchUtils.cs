@@ -98,8 +98,8 @@ namespace Dalsavex.WelmeTix.Diagramming.Utilities
             char[] stringToSplitChars = stringToSplit.ToCharArray();
             List<string> stringBits = new List<string>();
             int index = -1;
-            int mod = -1;
-            foreach (char tmp in stringToSplitChars)
+            int bitIndex = -1;
+            foreach (char character in stringToSplitChars)
             {
                 index++;
 
@@ -107,17 +107,17 @@ namespace Dalsavex.WelmeTix.Diagramming.Utilities
                 {
                     index = 0;
                     stringBits.Add("");
-                    mod++;
+                    bitIndex++;
                 }
-                stringBits[mod] += (tmp.ToString().ToLower());
+                stringBits[bitIndex] += (character.ToString().ToLower());
 
             }
 
-            foreach (string tmp in stringBits)
+            foreach (string bit in stringBits)
             {
-                if (tmp.Length == threshold)
+                if (bit.Length == threshold)
                 {
-                    if (stringToCheck.ToLower().IndexOf(tmp) > -1)
+                    if (stringToCheck.ToLower().IndexOf(bit) > -1)
                         return true;
                 }
             }
@@ -135,8 +135,6 @@ namespace Dalsavex.WelmeTix.Diagramming.Utilities
         public static double DateDiff(DateInterval interval, DateTime date1, DateTime date2)
         {
             TimeSpan ts = date2 - date1;
-            TimeSpan t2 = ts;
-            t2 = ts;
             double diff;
             switch (interval)
             {
@@ -152,27 +150,27 @@ namespace Dalsavex.WelmeTix.Diagramming.Utilities
                     }
                 case DateInterval.Weekday:
                     {
-                        diff = (double)Fix(t2.TotalDays / 7);
+                        diff = Fix(ts.TotalDays / 7);
                         break;
                     }
                 case DateInterval.Day:
                     {
-                        diff = t2.TotalDays;
+                        diff = ts.TotalDays;
                         break;
                     }
                 case DateInterval.Hour:
                     {
-                        diff = t2.TotalHours;
+                        diff = ts.TotalHours;
                         break;
                     }
                 case DateInterval.Minute:
                     {
-                        diff = t2.TotalMinutes;
+                        diff = ts.TotalMinutes;
                         break;
                     }
                 default:
                     {
-                        diff = t2.TotalSeconds;
+                        diff = ts.TotalSeconds;
                         break;
                     }
             }
