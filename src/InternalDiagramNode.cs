@@ -308,15 +308,15 @@ namespace Dalsavex.WelmeTix.Diagramming
         #endregion
 
         #region constructors
-        public InternalDiagramNode(string nodeImageUrl, string serverText, string serverDescription,
-                         string serverID, int serverDBID, int xPos, int yPos, List<string> parentOfIds,
+        public InternalDiagramNode(string nodeImageUrl, string nodeText, string nodeDescription,
+                         string nodeID, int nodeUniqueIdentifier, int xPos, int yPos, List<string> parentOfIds,
                          List<string> childOfIds)
         {
-            NodeUniqueIdentifier = serverDBID;
+            NodeUniqueIdentifier = nodeUniqueIdentifier;
             NodeImageUrl = nodeImageUrl;
-            NodeText = serverText;
-            NodeDescription = serverDescription;
-            NodeID = serverID;
+            NodeText = nodeText;
+            NodeDescription = nodeDescription;
+            NodeID = nodeID;
             XPos = xPos;
             YPos = yPos;
 

@@ -136,8 +136,8 @@ namespace Dalsavex.WelmeTix.Diagramming
         public NodeDetailsEventArgs(string nodeID, string nodeName, int nodeUniqueIdentifier, string log)
         {
             string[] logs = Regex.Split(log, "##");
-            foreach (string log1 in logs)
-                _log.Add(log1);
+            foreach (string entry in logs)
+                _log.Add(entry);
 
             _nodeID = nodeID;
             _nodeName = nodeName;
